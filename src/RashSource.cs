@@ -1,11 +1,3 @@
-public enum RashWeapon
-{
-    None = 0, Club = 1, Chain = 2, Crowbar = 3,
-    CattleProd = 4, OilCan = 5, Nunchuks = 6, Mace = 7
-}
-
-public enum RashStrike { Punch, Backhand, Kick }
-
 /// <summary>
 /// Per-ride weapon state.
 /// </summary>
