@@ -44,7 +44,7 @@ namespace UnityEngine
             if (type == typeof(AudioClip)) return new AudioClip { name = name };
             // The size stands in the PNG header: width and height at bytes 16 and 20, big-endian.
             byte[] header = new byte[24];
-            using (var stream = File.OpenRead(file)) stream.Read(header, 0, 24);
+            using (var stream = File.OpenRead(file)) stream.ReadExactly(header, 0, 24);
             int Word(int at) => header[at] << 24 | header[at + 1] << 16 | header[at + 2] << 8 | header[at + 3];
             return new Texture2D(Word(16), Word(20)) { name = name };
         }
