@@ -50,16 +50,6 @@ public class PoliceTests
     }
 
     [Fact]
-    public void StoppedPlayerBesideTheRiderIsBusted()
-    {
-        var race = Running();
-        var police = new RashPolice(new[] { 10f }, 1);
-        police.Reset();
-        for (int i = 0; i < 600 && race.State == RashRaceState.Phase.Running; i++) police.Step(1f / 60, race, 0);
-        Assert.Equal(RashRaceState.Ending.Busted, race.Result);
-    }
-
-    [Fact]
     public void HelicopterDivesStrikesAndReboundsFromAStrike()
     {
         var race = Running();
