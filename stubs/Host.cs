@@ -18,10 +18,10 @@ namespace UnityEngine
         {
             foreach (var c in Lifecycle.live.ToArray()) if (c) Object.Destroy(c.gameObject);
             Lifecycle.live.Clear(); Camera.all.Clear(); Camera.onPreCull = null;
-            InputSystem.InputSystem.list.Clear(); Gamepad.current = null; Joystick.current = null;
+            InputSystem.InputSystem.list.Clear(); Gamepad.current = null;
             Input.held.Clear(); Input.previous.Clear(); keyEvents.Clear();
             GUI.Labels.Clear(); GUI.Textures.Clear();
-            Time.deltaTime = Time.unscaledDeltaTime = Time.time = Time.unscaledTime = Time.realtimeSinceStartup = 0; Time.frameCount = 0;
+            Time.deltaTime = Time.unscaledDeltaTime = Time.unscaledTime = Time.realtimeSinceStartup = 0;
             Screen.SetResolution(1280, 720, FullScreenMode.Windowed);
             Application.isFocused = true; Application.QuitRequested = false; Application.runInBackground = false;
             Cursor.visible = true; Cursor.lockState = CursorLockMode.None;
@@ -43,7 +43,7 @@ namespace UnityEngine
         public static void Frame(float dt)
         {
             Time.deltaTime = Time.unscaledDeltaTime = dt;
-            Time.time += dt; Time.unscaledTime += dt; Time.realtimeSinceStartup += dt; Time.frameCount++;
+            Time.unscaledTime += dt; Time.realtimeSinceStartup += dt;
             Lifecycle.Broadcast("Update");
             Lifecycle.Broadcast("LateUpdate");
             foreach (var camera in Camera.all.ToArray())
@@ -80,7 +80,6 @@ namespace UnityEngine
             device.added = true;
             InputSystem.InputSystem.list.Add(device);
             if (device is Gamepad pad) Gamepad.current = pad;
-            if (device is Joystick stick) Joystick.current = stick;
         }
 
         public static void Disconnect(InputDevice device)
@@ -88,7 +87,6 @@ namespace UnityEngine
             device.added = false;
             InputSystem.InputSystem.list.Remove(device);
             if (Gamepad.current == device) Gamepad.current = InputSystem.InputSystem.list.OfType<Gamepad>().LastOrDefault();
-            if (Joystick.current == device) Joystick.current = null;
         }
 
         // Sets a control by its path below the device: a button to pressed or not, a stick or d-pad to a direction.

@@ -16,7 +16,6 @@ namespace UnityEngine.InputSystem
     {
         internal readonly List<InputControl> children = new List<InputControl>();
         public string name { get; internal set; }
-        public string displayName => name;
         public InputDevice device { get; internal set; }
         public InputControl parent { get; internal set; }
         public bool noisy { get; internal set; }
@@ -38,7 +37,7 @@ namespace UnityEngine.InputSystem
         public bool added { get; internal set; }
         public bool enabled { get; internal set; } = true;
         public string layout { get; internal set; }
-        public new string displayName { get; internal set; }
+        public string displayName { get; internal set; }
         public InputDeviceDescription description { get; set; }
         public readonly List<byte[]> Commands = new List<byte[]>();
 
@@ -80,7 +79,6 @@ namespace UnityEngine.InputSystem
                 if (code != KeyCode.None) keys[code] = Add(new KeyControl { keyCode = code }, code.ToString());
         }
 
-        public KeyControl this[KeyCode code] => keys[code];
         public KeyControl aKey => keys[KeyCode.A];
         public KeyControl sKey => keys[KeyCode.S];
         public KeyControl dKey => keys[KeyCode.D];
@@ -121,7 +119,6 @@ namespace UnityEngine.InputSystem
         public ButtonControl selectButton { get; }
         public DpadControl dpad { get; }
         public StickControl leftStick { get; }
-        public StickControl rightStick { get; }
         public float LowMotor { get; private set; }
         public float HighMotor { get; private set; }
 
@@ -134,7 +131,7 @@ namespace UnityEngine.InputSystem
             leftTrigger = Add(new ButtonControl(), "leftTrigger"); rightTrigger = Add(new ButtonControl(), "rightTrigger");
             startButton = Add(new ButtonControl(), "start"); selectButton = Add(new ButtonControl(), "select");
             dpad = Add(new DpadControl(), "dpad"); dpad.Build();
-            leftStick = Add(new StickControl(), "leftStick"); rightStick = Add(new StickControl(), "rightStick");
+            leftStick = Add(new StickControl(), "leftStick");
         }
 
         public virtual void SetMotorSpeeds(float low, float high) { LowMotor = low; HighMotor = high; }
@@ -143,7 +140,6 @@ namespace UnityEngine.InputSystem
     // A generic HID controller: a trigger, numbered buttons, a stick and a hat switch.
     public sealed class Joystick : InputDevice
     {
-        public static Joystick current { get; internal set; }
         public ButtonControl trigger { get; }
         public StickControl stick { get; }
 
@@ -175,7 +171,6 @@ namespace UnityEngine.InputSystem.Controls
         public virtual float ReadValue() => value;
         public bool isPressed => ReadValue() >= .5f;
         public bool wasPressedThisFrame => isPressed && previousValue < .5f;
-        public bool wasReleasedThisFrame => !isPressed && previousValue >= .5f;
         internal virtual float previousValue => previous;
         public float ReadValueFromEvent(InputEventPtr evt) => evt.Read(this);
     }

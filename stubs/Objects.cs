@@ -35,7 +35,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         bool activeSelf = true;
         public Transform transform { get; private set; }
-        public GameObject gameObject => this;
 
         public GameObject(string name = "New Game Object", params Type[] types)
         {
@@ -138,8 +137,6 @@ namespace UnityEngine
         public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
@@ -190,10 +187,9 @@ namespace UnityEngine
     public sealed class RenderTexture : Texture
     {
         public int antiAliasing { get; set; } = 1;
-        public bool IsCreated { get; private set; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
-        public bool Create() { IsCreated = true; return true; }
-        public void Release() { IsCreated = false; }
+        public bool Create() => true;
+        public void Release() { }
     }
 
     public enum SpriteMeshType { FullRect, Tight }
@@ -201,15 +197,12 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f,
                                     uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight)
         {
             if (!texture) throw new ArgumentNullException(nameof(texture));
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture.name };
+            return new Sprite { texture = texture, name = texture.name };
         }
     }
 
@@ -229,7 +222,6 @@ namespace UnityEngine
         internal readonly Dictionary<string, Vector4> values = new Dictionary<string, Vector4>();
         public void SetFloat(string key, float value) { values[key] = new Vector4(value, 0, 0, 0); }
         public void SetVector(string key, Vector4 value) { values[key] = value; }
-        public float GetFloat(string key) => values.TryGetValue(key, out var v) ? v.x : 0f;
         public Vector4 GetVector(string key) => values.TryGetValue(key, out var v) ? v : Vector4.zero;
     }
 
@@ -282,11 +274,10 @@ namespace UnityEngine
         public float spatialBlend { get; set; }
         public float volume { get; set; } = 1f;
         public AudioClip clip { get; set; }
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = clip; }
-        public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
-        public void UnPause() { isPlaying = clip; }
+        public void Play() { }
+        public void Stop() { }
+        public void Pause() { }
+        public void UnPause() { }
     }
 
     public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
@@ -297,9 +288,6 @@ namespace UnityEngine
         public RuntimeInitializeLoadType loadType { get; }
         public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType = RuntimeInitializeLoadType.AfterSceneLoad) { this.loadType = loadType; }
     }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute { }
 
     // Keeps every live behaviour in creation order and calls its messages by name, as the engine does.
     internal static class Lifecycle

@@ -8,10 +8,8 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
-        public static int frameCount { get; internal set; }
     }
 
     public enum KeyCode
@@ -28,14 +26,12 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), previous = new HashSet<KeyCode>();
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !previous.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !held.Contains(key) && previous.Contains(key);
     }
 
     public static class Debug
     {
         public static Action<string> Logged = Console.WriteLine;
         public static void Log(object message) { Logged?.Invoke(message?.ToString()); }
-        public static void LogWarning(object message) { Log(message); }
     }
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
@@ -47,11 +43,10 @@ namespace UnityEngine
         public static int width { get; internal set; } = 1280;
         public static int height { get; internal set; } = 720;
         public static bool fullScreen { get; set; }
-        public static FullScreenMode fullScreenMode { get; internal set; } = FullScreenMode.Windowed;
         public static Resolution currentResolution { get; internal set; } = new Resolution { width = 1920, height = 1080 };
         public static void SetResolution(int w, int h, FullScreenMode mode)
         {
-            width = w; height = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed;
+            width = w; height = h; fullScreen = mode != FullScreenMode.Windowed;
         }
     }
 
@@ -114,7 +109,6 @@ namespace UnityEngine
     public static class GUI
     {
         public static GUISkin skin { get; } = new GUISkin();
-        public static Color color = Color.white;
         public static readonly List<string> Labels = new List<string>();
         public static readonly List<Texture> Textures = new List<Texture>();
         public static void Label(Rect position, string text) { Labels.Add(text); }
