@@ -11,15 +11,14 @@ public sealed class RashCoastingBike
     public bool Started { get; private set; }
     public float Fall { get; private set; }
     public float Roll { get; private set; }
-    public float Speed { get; private set; }
-    private float side = 1f;
+    private float speed, side = 1f;
 
-    public void Reset() { Active = Started = false; Fall = Roll = Speed = 0f; }
+    public void Reset() { Active = Started = false; Fall = Roll = speed = 0f; }
 
     public void Start(float speed, float fallSide)
     {
         Active = Started = true;
-        Speed = Mathf.Max(0f, speed);
+        this.speed = Mathf.Max(0f, speed);
         Fall = Roll = 0f;
         side = fallSide < 0f ? -1f : 1f;
     }
@@ -28,12 +27,12 @@ public sealed class RashCoastingBike
     public float Step(float dt)
     {
         if (!Active) return 0f;
-        float moved = Speed * dt;
+        float moved = speed * dt;
         // Friction stops it at 12 per second; it is down after 0.8 s, on its side at 90 degrees.
-        Speed = Mathf.MoveTowards(Speed, 0f, 12f * dt);
+        speed = Mathf.MoveTowards(speed, 0f, 12f * dt);
         Fall = Mathf.Min(1f, Fall + dt / .8f);
         Roll = side * 90f * Fall;
-        if (Speed == 0f && Fall >= 1f) Active = false;
+        if (speed == 0f && Fall >= 1f) Active = false;
         return moved;
     }
 }

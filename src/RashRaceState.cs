@@ -42,8 +42,8 @@ public sealed class RashRaceState
         internal float pace;
     }
 
-    public const float MetresPerMph = 0.44704f, StartLine = 18f, Reach = 3.2f;
-    private const float CountdownTime = 3f, ThrownTime = 1f, ProneTime = 1f, GettingUpTime = .5f, DazedTime = 1.5f,
+    public const float MetresPerMph = 0.44704f, StartLine = 18f;
+    private const float Reach = 3.2f, CountdownTime = 3f, ThrownTime = 1f, ProneTime = 1f, GettingUpTime = .5f, DazedTime = 1.5f,
         PickupTime = .8f, ExplodingTime = 1.2f, RunSpeed = 7f, CrashDamage = 34f;
 
     private readonly Rival player = new Rival { Name = "PLAYER" };
@@ -66,7 +66,7 @@ public sealed class RashRaceState
     public Vector2 WalkInput;
 
     public float PlayerDistance { get => player.Distance; set => player.Distance = value; }
-    public float PlayerLane { get => player.Lane; set => player.Lane = value; }
+    public float PlayerLane => player.Lane;
     public float PlayerSpeed { get => player.Speed; set => player.Speed = value; }
     public float PlayerDown => player.Down;
     public float PlayerStun => player.Stun;

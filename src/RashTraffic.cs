@@ -46,7 +46,7 @@ public sealed class RashTraffic
         Reset(18f);
     }
 
-    public void Reset(float playerDistance)
+    private void Reset(float playerDistance)
     {
         for (int i = 0; i < Cars.Count; i++) {
             Cars[i].Wrecked = false;
