@@ -272,7 +272,7 @@ public sealed class RashPolice {
             else { return; }
             // Both spawn paths share this reset so that a rider left down or stunned from an
             // earlier encounter starts clean.
-            encounterOrigin = Rider.Distance; Rider.Down = Rider.Stun = Rider.HitCooldown = Rider.Reaction = Rider.Recoil = Rider.ShoveRecovery = Rider.KickSlideTime = 0; Rider.StunWeapon = RashWeapon.None; Rider.Balance = 100; Rider.AttackWindup = 0; Rider.AttackCooldown = 2; Rider.Coast.Reset(); Rider.Hazards.Reset(); Rider.RecoveryState = RashRaceState.Recovery.Riding; Rider.OutOfAction = false; Rider.FootPosition = Rider.BikePosition = new Vector2(Rider.Lane, Rider.Distance);
+            encounterOrigin = Rider.Distance; Rider.Down = Rider.Stun = Rider.HitCooldown = Rider.Reaction = Rider.Recoil = Rider.ShoveRecovery = Rider.KickSlideTime = 0; Rider.StunWeapon = RashWeapon.None; Rider.Balance = 100; Rider.AttackWindup = 0; Rider.AttackCooldown = 2; Rider.Coast.Reset(); Rider.Hazards.Reset(); Rider.RecoveryState = RashRaceState.Recovery.Riding; Rider.OutOfAction = false; Rider.CrashGrace = 1.5f; Rider.FootPosition = Rider.BikePosition = new Vector2(Rider.Lane, Rider.Distance);
         }
         Rider.CrashGrace = Mathf.Max(0, Rider.CrashGrace - dt); Rider.HitCooldown = Mathf.Max(0, Rider.HitCooldown - dt); Rider.RunOverCooldown = Mathf.Max(0, Rider.RunOverCooldown - dt); Rider.AttackCooldown = Mathf.Max(0, Rider.AttackCooldown - dt); Rider.Stun = Mathf.Max(0, Rider.Stun - dt); Rider.Reaction = Mathf.Max(0, Rider.Reaction - dt);
         if (Rider.Down > 0) {

@@ -232,6 +232,7 @@ public sealed class RashRaceState
             { target = rival; nearest = Mathf.Abs(rival.Distance - player.Distance); }
         if (police != null && police.Active && InReach(police.Rider, side) &&
             Mathf.Abs(police.Rider.Distance - player.Distance) < nearest) {
+            if (weapon == RashWeapon.OilCan && police.Rider.HitCooldown == 0f) police.Rider.Hazards.Oil(side);
             police.Hit(this, strike, weapon);
             if (strike == RashStrike.Weapon) Inventory.Use(weapon);
             return true;

@@ -63,6 +63,8 @@ public class GameTests
     public void StoppedBesideThePoliceRiderIsBustedAndFined()
     {
         var game = Race();
+        // No police car this race, so only the police rider stops the player.
+        game.PoliceVehicles.Reset(0, 1, RashCourse.UnitsPerNative, RashCourse.Data.nativeStart, () => 1);
         Until(() => game.PoliceRider.Chasing, 40, KeyCode.S);
         Until(() => game.Current == RashGame.Mode.Finish, 20, KeyCode.A);
         Assert.Equal(RashRaceState.Ending.Busted, game.Race.Result);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 /// The police rider and the police cars and helicopter.
 public class PoliceTests
@@ -54,10 +55,10 @@ public class PoliceTests
     {
         var race = Running();
         var vehicles = new RashPoliceVehicles();
-        var draws = new Queue<float>(new[] { 1f, 0f });
+        var draws = new Queue<float>(new[] { 0f, 1f });
         vehicles.Reset(0, 2, RashCourse.UnitsPerNative, RashCourse.Data.nativeStart, () => draws.Dequeue());
         Assert.Equal(1, vehicles.SelectedCount);
-        race.PlayerDistance = RashCourse.Distance(70);
+        race.PlayerDistance = RashCourse.Distance(30);
         vehicles.Step(1f / 60, race, 20, 45);
         Assert.True(vehicles.Helicopter && vehicles.Height == 8);
         for (int i = 0; i < 300 && !vehicles.Striking; i++) { race.PlayerDistance = vehicles.Car.Distance; vehicles.Step(1f / 60, race, 20, 45); }
@@ -66,6 +67,69 @@ public class PoliceTests
         float height = vehicles.Height;
         vehicles.Step(1f / 60, race, 20, 45);
         Assert.True(vehicles.Height > height);
+    }
+
+    static RashGame LevelTwoRace()
+    {
+        var game = Boot();
+        Tap(KeyCode.UpArrow); Tap(KeyCode.UpArrow); Tap(KeyCode.UpArrow); Tap(KeyCode.RightArrow);
+        Tap(KeyCode.DownArrow); Tap(KeyCode.DownArrow); Tap(KeyCode.DownArrow); Tap(KeyCode.Return);
+        // Without traffic only the police can knock the rider off.
+        game.Traffic.Cars.Clear(); game.CrossTraffic.Cars.Clear();
+        return game;
+    }
+
+    [Fact]
+    public void HelicopterThenPoliceCarComeOnALevelTwoStage()
+    {
+        var game = LevelTwoRace();
+        Until(() => game.Race.PlayerFalls > 0, 30, KeyCode.S);
+        Assert.True(game.PoliceVehicles.Helicopter && game.PoliceVehicles.Striking);
+        Until(() => game.PoliceVehicles.GroundVehicleActive, 30, KeyCode.S);
+        Assert.Equal(2, game.PoliceVehicles.SpawnCount);
+    }
+
+    [Fact]
+    public void DiveKnocksOffARiderWithinTheHelicoptersReach()
+    {
+        var game = LevelTwoRace();
+        Until(() => game.PoliceVehicles.Striking, 30, KeyCode.S);
+        game.Race.PlayerDistance = game.PoliceVehicles.Car.Distance + 7.5f;
+        Run(1 / 60f, KeyCode.S);
+        Assert.Equal(1, game.Race.PlayerFalls);
+    }
+
+    [Fact]
+    public void NativePursuitRiderAppearsOnTrafficWithoutCrashing()
+    {
+        var game = Boot();
+        // JAPAN 1, where oncoming cars pass on the right.
+        for (int i = 0; i < 4; i++) Tap(KeyCode.UpArrow);
+        for (int i = 0; i < 3; i++) Tap(KeyCode.RightArrow);
+        for (int i = 0; i < 4; i++) Tap(KeyCode.DownArrow);
+        Tap(KeyCode.Return);
+        Until(() => game.Race.PlayerDistance > 40, 10, KeyCode.S);
+        Until(() => game.Race.Elapsed > 59.9f, 60, KeyCode.A);
+        // An oncoming car stands where the pursuit rider appears, behind and beside the player.
+        var car = game.Traffic.Cars[1];
+        car.Distance = car.PreviousDistance = 0; car.Lane = game.Race.PlayerLane + 1.65f; car.Speed = 0;
+        Until(() => game.PoliceRider.NativePursuitSpawned, 1, KeyCode.S);
+        Run(.5f, KeyCode.S);
+        Assert.Equal(0, game.PoliceRider.Rider.Falls);
+        Assert.True(game.PoliceRider.Chasing);
+    }
+
+    [Fact]
+    public void OilCanStrikeMakesThePoliceRiderSlide()
+    {
+        var race = Running();
+        var police = new RashPolice(new[] { 100f }, 1);
+        police.Reset();
+        police.Step(.1f, race, 30);
+        police.Rider.Distance = race.PlayerDistance; police.Rider.Lane = race.PlayerLane + 1.2f;
+        race.Inventory.HeldWeapon = RashWeapon.OilCan;
+        Assert.True(race.Strike(RashStrike.Weapon, 1, police));
+        Assert.True(police.Rider.Hazards.Grip < 1);
     }
 
     [Fact]
