@@ -70,6 +70,7 @@ public sealed class RashRaceState
     public float PlayerSpeed { get => player.Speed; set => player.Speed = value; }
     public float PlayerDown => player.Down;
     public float PlayerStun => player.Stun;
+    public RashWeapon PlayerStunWeapon => player.StunWeapon;
     public int PlayerFalls => player.Falls;
     public Recovery PlayerRecovery => player.RecoveryState;
     public float RecoveryTime => player.RecoveryTime;

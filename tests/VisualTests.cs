@@ -54,6 +54,19 @@ public class VisualTests
     }
 
     [Fact]
+    public void ClipCutOffByACrashDoesNotResumeAfterTheRemount()
+    {
+        var game = Play.Race();
+        Play.Run(1, KeyCode.S);
+        Play.Tap(KeyCode.D);
+        Assert.Equal("punch", game.RiderAnimations[0].AttackKind);
+        game.Race.CrashPlayer(null);
+        Play.Until(() => game.Race.PlayerDown == 0, 15);
+        Play.Run(1 / 60f);
+        Assert.Equal("idle", game.RiderAnimations[0].AttackKind);
+    }
+
+    [Fact]
     public void FlagDropsAndWavesAndRampStretches()
     {
         EngineHost.Reset(System.IO.Path.GetTempFileName());
