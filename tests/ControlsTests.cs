@@ -75,4 +75,21 @@ public class ControlsTests
         Assert.False(input.SetupActive);
         Assert.False(PlayerPrefs.HasKey("RASH_PAD_" ));
     }
+
+    [Fact]
+    public void EscapeThatCancelsASetupOnlyCancelsItAndThePromptOffersNoSetup()
+    {
+        var game = Play.Boot();
+        var stick = new Joystick();
+        EngineHost.Connect(stick);
+        EngineHost.SetControl(stick, "button3", Vector2.right); Play.Run(.1f);
+        EngineHost.ReleaseControls(stick); Play.Run(.1f);
+        Assert.True(game.Controls.SetupActive);
+        Play.Tap(KeyCode.Escape);
+        Assert.False(game.Controls.SetupActive || game.ExitPrompt.Visible);
+        Play.Tap(KeyCode.Escape);
+        EngineHost.SetControl(stick, "button3", Vector2.right); Play.Run(.1f);
+        Assert.True(game.ExitPrompt.Visible);
+        Assert.False(game.Controls.SetupActive);
+    }
 }
