@@ -21,7 +21,7 @@ namespace UnityEngine
             InputSystem.InputSystem.list.Clear(); Gamepad.current = null;
             Input.held.Clear(); Input.previous.Clear(); keyEvents.Clear();
             GUI.Labels.Clear(); GUI.Textures.Clear();
-            Time.deltaTime = Time.unscaledDeltaTime = Time.unscaledTime = Time.realtimeSinceStartup = 0;
+            Time.deltaTime = Time.unscaledTime = Time.realtimeSinceStartup = 0;
             Screen.SetResolution(1280, 720, FullScreenMode.Windowed);
             Application.isFocused = true; Application.QuitRequested = false; Application.runInBackground = false;
             Cursor.visible = true; Cursor.lockState = CursorLockMode.None;
@@ -42,7 +42,7 @@ namespace UnityEngine
         // One frame: Update, LateUpdate, each enabled camera's pre-cull, then OnGUI for each key event and a repaint.
         public static void Frame(float dt)
         {
-            Time.deltaTime = Time.unscaledDeltaTime = dt;
+            Time.deltaTime = dt;
             Time.unscaledTime += dt; Time.realtimeSinceStartup += dt;
             Lifecycle.Broadcast("Update");
             Lifecycle.Broadcast("LateUpdate");

@@ -15,7 +15,7 @@ namespace UnityEngine.InputSystem
     public class InputControl
     {
         internal readonly List<InputControl> children = new List<InputControl>();
-        public string name { get; internal set; }
+        internal string name { get; set; }
         public InputDevice device { get; internal set; }
         public InputControl parent { get; internal set; }
         public bool noisy { get; internal set; }
@@ -62,6 +62,8 @@ namespace UnityEngine.InputSystem
 
         public long ExecuteCommand<TCommand>(ref TCommand command) where TCommand : struct, IInputDeviceCommandInfo
         {
+            // A removed device takes no commands.
+            if (!added) return -1;
             Commands.Add(MemoryMarshal.AsBytes(MemoryMarshal.CreateSpan(ref command, 1)).ToArray());
             return 0;
         }
@@ -140,16 +142,13 @@ namespace UnityEngine.InputSystem
     // A generic HID controller: a trigger, numbered buttons, a stick and a hat switch.
     public sealed class Joystick : InputDevice
     {
-        public ButtonControl trigger { get; }
-        public StickControl stick { get; }
-
         public Joystick()
         {
             name = layout = "Joystick"; displayName = "USB Joystick";
             description = new InputDeviceDescription { interfaceName = "HID", manufacturer = "Generic", product = "USB Joystick" };
-            trigger = Add(new ButtonControl(), "trigger");
+            Add(new ButtonControl(), "trigger");
             for (int i = 2; i <= 6; i++) Add(new ButtonControl(), "button" + i);
-            stick = Add(new StickControl(), "stick");
+            Add(new StickControl(), "stick");
             Add(new DpadControl(), "hat").Build();
         }
     }
@@ -168,7 +167,7 @@ namespace UnityEngine.InputSystem.Controls
     public class ButtonControl : InputControl
     {
         internal float value, previous;
-        public virtual float ReadValue() => value;
+        internal virtual float ReadValue() => value;
         public bool isPressed => ReadValue() >= .5f;
         public bool wasPressedThisFrame => isPressed && previousValue < .5f;
         internal virtual float previousValue => previous;
@@ -179,7 +178,7 @@ namespace UnityEngine.InputSystem.Controls
     public sealed class KeyControl : ButtonControl
     {
         internal KeyCode keyCode;
-        public override float ReadValue() => Input.held.Contains(keyCode) ? 1f : 0f;
+        internal override float ReadValue() => Input.held.Contains(keyCode) ? 1f : 0f;
         internal override float previousValue => Input.previous.Contains(keyCode) ? 1f : 0f;
     }
 
@@ -193,10 +192,10 @@ namespace UnityEngine.InputSystem.Controls
 
     public sealed class DpadControl : Vector2Control
     {
-        public ButtonControl up { get; private set; }
-        public ButtonControl down { get; private set; }
-        public ButtonControl left { get; private set; }
-        public ButtonControl right { get; private set; }
+        internal ButtonControl up { get; private set; }
+        internal ButtonControl down { get; private set; }
+        internal ButtonControl left { get; private set; }
+        internal ButtonControl right { get; private set; }
 
         internal void Build()
         {
@@ -222,6 +221,7 @@ namespace UnityEngine.InputSystem.DualShock
 
         public bool SetMotorSpeedsAndLightBarColor(float low, float high, Color color)
         {
+            if (!added) return false;
             SetMotorSpeeds(low, high);
             LightBarColor = color;
             return true;
@@ -233,7 +233,7 @@ namespace UnityEngine.InputSystem.Utilities
 {
     public struct FourCC
     {
-        public int code;
+        internal int code;
         public FourCC(char a, char b, char c, char d) { code = a << 24 | b << 16 | c << 8 | d; }
     }
 }
@@ -262,13 +262,14 @@ namespace UnityEngine.InputSystem.LowLevel
     [StructLayout(LayoutKind.Explicit, Size = 8)]
     public struct InputDeviceCommand
     {
-        [FieldOffset(0)] public FourCC type;
-        [FieldOffset(4)] public int sizeInBytes;
+        [FieldOffset(0)] internal FourCC type;
+        [FieldOffset(4)] internal int sizeInBytes;
         public InputDeviceCommand(FourCC type, int sizeInBytes = 8) { this.type = type; this.sizeInBytes = sizeInBytes; }
     }
 }
 
 namespace UnityEngine.InputSystem.UI
 {
-    public sealed class InputSystemUIInputModule : MonoBehaviour { }
+    // Only keeps the namespace that the game's scripts name.
+    internal sealed class InputSystemUIInputModule : MonoBehaviour { }
 }

@@ -47,18 +47,12 @@ namespace UnityEngine
         public static Vector2 up => new Vector2(0, 1);
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => Mathf.Sqrt(sqrMagnitude);
-        public Vector2 normalized => magnitude > 1e-5f ? this / magnitude : zero;
+        public Vector2 normalized => magnitude > 1e-5f ? new Vector2(x / magnitude, y / magnitude) : zero;
         public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
         public static Vector2 ClampMagnitude(Vector2 v, float max) => v.sqrMagnitude > max * max ? v.normalized * max : v;
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator *(float d, Vector2 a) => a * d;
-        public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
-        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
     public struct Vector3
@@ -69,24 +63,20 @@ namespace UnityEngine
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 up => new Vector3(0, 1, 0);
         public static Vector3 forward => new Vector3(0, 0, 1);
-        public static Vector3 right => new Vector3(1, 0, 0);
-        public float magnitude => Mathf.Sqrt(x * x + y * y + z * z);
-        public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
+        internal static Vector3 right => new Vector3(1, 0, 0);
+        internal float magnitude => Mathf.Sqrt(x * x + y * y + z * z);
+        internal Vector3 normalized => magnitude > 1e-5f ? new Vector3(x / magnitude, y / magnitude, z / magnitude) : zero;
         public void Normalize() { this = normalized; }
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => a * d;
-        public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
     public struct Vector4
     {
-        public float x, y, z, w;
+        internal float x, y, z, w;
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         public static Vector4 zero => new Vector4(0, 0, 0, 0);
         public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
@@ -94,9 +84,9 @@ namespace UnityEngine
 
     public struct Quaternion
     {
-        public float x, y, z, w;
-        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-        public static Quaternion identity => new Quaternion(0, 0, 0, 1);
+        internal float x, y, z, w;
+        internal Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        internal static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
         // Unity applies z, then x, then y.
         public static Quaternion Euler(float x, float y, float z)
@@ -109,7 +99,7 @@ namespace UnityEngine
             return Axis(Vector3.up, y) * Axis(Vector3.right, x) * Axis(Vector3.forward, z);
         }
 
-        public Vector3 eulerAngles
+        internal Vector3 eulerAngles
         {
             get
             {
@@ -140,13 +130,16 @@ namespace UnityEngine
 
     public struct Matrix4x4
     {
-        public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
+        public float m11, m13;
+        internal float m00, m01, m02, m03, m10, m12, m20, m21, m22, m23, m30, m31, m32, m33;
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 };
-        public float this[int r, int c]
+        float this[int r, int c]
         {
-            get { return (float)typeof(Matrix4x4).GetField("m" + r + c).GetValue(this); }
-            set { object box = this; typeof(Matrix4x4).GetField("m" + r + c).SetValue(box, value); this = (Matrix4x4)box; }
+            get { return (float)Field(r, c).GetValue(this); }
+            set { object box = this; Field(r, c).SetValue(box, value); this = (Matrix4x4)box; }
         }
+        static System.Reflection.FieldInfo Field(int r, int c) => typeof(Matrix4x4).GetField("m" + r + c,
+            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
             var m = new Matrix4x4();
@@ -163,7 +156,8 @@ namespace UnityEngine
 
     public struct Color
     {
-        public float r, g, b, a;
+        public float r, g, b;
+        internal float a;
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color red => new Color(1, 0, 0);
         public static Color green => new Color(0, 1, 0);
@@ -176,16 +170,12 @@ namespace UnityEngine
             t = Mathf.Clamp01(t);
             return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
         }
-        public static bool operator ==(Color x, Color y) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
-        public static bool operator !=(Color x, Color y) => !(x == y);
-        public override bool Equals(object o) => o is Color c && c == this;
-        public override int GetHashCode() => (r, g, b, a).GetHashCode();
-        public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
     public struct Color32
     {
-        public byte r, g, b, a;
+        public byte r, g, b;
+        internal byte a;
         public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         static byte Byte(float v) => (byte)Mathf.RoundToInt(Mathf.Clamp01(v) * 255f);
         public static implicit operator Color32(Color c) => new Color32(Byte(c.r), Byte(c.g), Byte(c.b), Byte(c.a));
@@ -199,6 +189,5 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
         public float xMax => x + width;
         public float yMax => y + height;
-        public override string ToString() => $"(x:{x:F0}, y:{y:F0}, width:{width:F0}, height:{height:F0})";
     }
 }

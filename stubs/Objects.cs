@@ -8,7 +8,7 @@ namespace UnityEngine
     public class Object
     {
         internal bool destroyed;
-        public virtual string name { get; set; } = "";
+        public virtual string name { get; internal set; } = "";
 
         // A destroyed object compares equal to null and converts to false, as in the engine.
         public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
@@ -85,7 +85,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public override string name { get => gameObject.name; set => gameObject.name = value; }
+        public override string name { get => gameObject.name; internal set => gameObject.name = value; }
         public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
 
         internal void DestroyComponent()
@@ -120,12 +120,25 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
         public Transform parent { get; private set; }
         public Vector3 localPosition = Vector3.zero, localScale = Vector3.one;
-        public Quaternion localRotation = Quaternion.identity;
+        internal Quaternion localRotation = Quaternion.identity;
 
         public Vector3 position
         {
-            get => parent == null ? localPosition : parent.position + parent.rotation * Scale(localPosition, parent.localScale);
-            set => localPosition = parent == null ? value : Scale(Inverse(parent.rotation) * (value - parent.position), Reciprocal(parent.localScale));
+            get => parent == null ? localPosition : parent.TransformPoint(localPosition);
+            set => localPosition = parent == null ? value : parent.InverseTransformPoint(value);
+        }
+
+        // A point of this transform's space in the world, through every parent's scale, rotation and position.
+        Vector3 TransformPoint(Vector3 p)
+        {
+            p = localPosition + localRotation * Scale(p, localScale);
+            return parent == null ? p : parent.TransformPoint(p);
+        }
+
+        Vector3 InverseTransformPoint(Vector3 p)
+        {
+            if (parent != null) p = parent.InverseTransformPoint(p);
+            return Scale(Inverse(localRotation) * (p - localPosition), Reciprocal(localScale));
         }
 
         public Quaternion rotation
@@ -173,11 +186,11 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; }
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point }
 
     public sealed class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        internal Texture2D(int width, int height) { this.width = width; this.height = height; }
         public static Texture2D whiteTexture { get; } = new Texture2D(4, 4) { name = "UnityWhite" };
         public static Texture2D blackTexture { get; } = new Texture2D(4, 4) { name = "UnityBlack" };
     }
@@ -213,8 +226,7 @@ namespace UnityEngine
 
     public sealed class Material : Object
     {
-        public Shader shader { get; }
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
     }
 
     public sealed class MaterialPropertyBlock
@@ -255,9 +267,9 @@ namespace UnityEngine
         public delegate void CameraCallback(Camera camera);
         public static CameraCallback onPreCull;
         internal static readonly List<Camera> all = new List<Camera>();
-        public Camera() { all.Add(this); }
+        internal Camera() { all.Add(this); }
         public float depth { get; set; }
-        public RenderTexture targetTexture { get; set; }
+        public RenderTexture targetTexture { internal get; set; }
         public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
         public void CopyFrom(Camera other)
         {
@@ -285,7 +297,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
-        public RuntimeInitializeLoadType loadType { get; }
+        internal RuntimeInitializeLoadType loadType { get; }
         public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType = RuntimeInitializeLoadType.AfterSceneLoad) { this.loadType = loadType; }
     }
 

@@ -13,12 +13,12 @@ namespace UnityEngine
     public sealed class TextAsset : Object
     {
         public string text { get; }
-        public TextAsset(string text) { this.text = text; }
+        internal TextAsset(string text) { this.text = text; }
     }
 
     public static class Resources
     {
-        public static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
+        internal static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
         static readonly Dictionary<Type, string> Extensions = new Dictionary<Type, string>
             { [typeof(TextAsset)] = ".json", [typeof(Texture2D)] = ".png", [typeof(AudioClip)] = ".wav" };
 
@@ -141,7 +141,7 @@ namespace UnityEngine
     // Kept in a JSON file whose path the host sets.
     public static class PlayerPrefs
     {
-        public static string FilePath = Path.Combine(Path.GetTempPath(), "playerprefs.json");
+        internal static string FilePath = Path.Combine(Path.GetTempPath(), "playerprefs.json");
         static Dictionary<string, string> values;
 
         static Dictionary<string, string> Values
@@ -155,11 +155,10 @@ namespace UnityEngine
         }
 
         // Forgets what was read, so the next read comes from the file the host names.
-        public static void Reload() { values = null; }
+        internal static void Reload() { values = null; }
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static string GetString(string key, string fallback = "") => Values.TryGetValue(key, out var v) ? v : fallback;
         public static void SetString(string key, string value) { Values[key] = value; }
-        public static void DeleteAll() { Values.Clear(); }
         public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Values)); }
     }
 }

@@ -7,17 +7,14 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
     }
 
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, KeypadEnter,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow, DownArrow, RightArrow, LeftArrow, LeftAlt, RightAlt, LeftShift, RightShift,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12
+        None, Return, Escape, KeypadEnter, A, D, P, R, S,
+        UpArrow, DownArrow, RightArrow, LeftArrow, LeftAlt, RightAlt, F1, F2, F4, F5, F6
     }
 
     // The legacy input manager; it reads the keys the host holds down.
@@ -34,7 +31,7 @@ namespace UnityEngine
         public static void Log(object message) { Logged?.Invoke(message?.ToString()); }
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public enum FullScreenMode { FullScreenWindow, Windowed }
 
     public struct Resolution { public int width, height; }
 
@@ -42,7 +39,7 @@ namespace UnityEngine
     {
         public static int width { get; internal set; } = 1280;
         public static int height { get; internal set; } = 720;
-        public static bool fullScreen { get; set; }
+        public static bool fullScreen { get; internal set; }
         public static Resolution currentResolution { get; internal set; } = new Resolution { width = 1920, height = 1080 };
         public static void SetResolution(int w, int h, FullScreenMode mode)
         {
@@ -50,7 +47,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { WindowsEditor, WindowsPlayer, LinuxPlayer }
+    public enum RuntimePlatform { WindowsPlayer }
 
     public static class Application
     {
@@ -61,7 +58,7 @@ namespace UnityEngine
         public static void Quit() { QuitRequested = true; }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None }
 
     public static class Cursor
     {
@@ -72,25 +69,25 @@ namespace UnityEngine
     public static class Random
     {
         internal static System.Random source = new System.Random(1);
-        public static void InitState(int seed) { source = new System.Random(seed); }
+        internal static void InitState(int seed) { source = new System.Random(seed); }
         public static float value => (float)source.NextDouble();
         public static int Range(int min, int max) => max <= min ? min : source.Next(min, max);
         public static float Range(float min, float max) => min + (max - min) * value;
     }
 
-    public enum EventType { MouseDown, MouseUp, KeyDown, KeyUp, Repaint, Layout, Used }
+    public enum EventType { KeyDown, KeyUp, Repaint, Used }
 
     public sealed class Event
     {
         public static Event current { get; internal set; }
-        public EventType type { get; set; }
-        public KeyCode keyCode { get; set; }
-        public bool alt { get; set; }
+        public EventType type { get; internal set; }
+        public KeyCode keyCode { get; internal set; }
+        public bool alt { get; internal set; }
         public void Use() { type = EventType.Used; }
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, MiddleLeft, MiddleCenter }
-    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
+    public enum TextAnchor { MiddleCenter }
+    public enum ScaleMode { StretchToFill }
 
     public sealed class GUIStyleState { public Color textColor = Color.black; }
 

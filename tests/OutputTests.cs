@@ -33,6 +33,7 @@ public class OutputTests
     {
         EngineHost.Reset(System.IO.Path.GetTempFileName());
         var pad = new DualSenseGamepadHID { description = new InputDeviceDescription { capabilities = "{\"outputReportSize\":48}" } };
+        EngineHost.Connect(pad);
         var output = new RashDualSenseOutput();
         Assert.False(output.Send(pad, .5f, 1, Color.red));
         Assert.True(output.Send(pad, .5f, 1, Color.red));
@@ -43,6 +44,7 @@ public class OutputTests
         Assert.Equal(2, pad.Commands[2][47]);
         foreach (string capabilities in new[] { "{broken", "{\"outputReportSize\":78}" }) {
             pad = new DualSenseGamepadHID { description = new InputDeviceDescription { capabilities = capabilities } };
+            EngineHost.Connect(pad);
             Assert.True(output.Send(pad, .5f, 1, Color.green));
             Assert.Equal(Color.green, pad.LightBarColor);
             Assert.Empty(pad.Commands);
