@@ -63,6 +63,8 @@ public sealed class RashTraffic
             if (!car.Wrecked) car.Distance += car.Speed * dt;
             float gap = car.Distance - playerDistance;
             if (gap < -Behind || gap > Ahead) {
+                // A wreck placed again drives on as it did before its crash.
+                if (car.Wrecked) car.Speed = car.PreCrashSpeed;
                 car.Wrecked = false;
                 Place(car, playerDistance + Ahead - 60f - Random.Range(0f, 160f));
             }

@@ -42,6 +42,25 @@ public class TrafficTests
     }
 
     [Fact]
+    public void WreckPlacedAgainAheadDrivesAtItsOldSpeed()
+    {
+        EngineHost.Reset(System.IO.Path.GetTempFileName());
+        RashCourse.Select(0, 5);
+        var traffic = new RashTraffic();
+        traffic.Configure();
+        var car = traffic.Cars[0];
+        // Left as the police car leaves a car it crashed into.
+        car.PreCrashSpeed = car.Speed; car.Speed = 0; car.Wrecked = true;
+        float player = car.Distance + 100;
+        traffic.Step(.1f, player);
+        Assert.True(car.Respawned && car.Distance > player && !car.Wrecked);
+        Assert.Equal(car.PreCrashSpeed, car.Speed);
+        float placed = car.Distance;
+        traffic.Step(.1f, player);
+        Assert.True(car.Distance > placed);
+    }
+
+    [Fact]
     public void HighwayFlightDependsOnHowTheRiderMeetsTheCar()
     {
         var own = new RashTraffic.Car { Distance = 100, PreviousDistance = 100, Speed = 20, Lane = 0 };
