@@ -62,10 +62,10 @@ public sealed class RashCockpitUnderlay : MonoBehaviour
         extension.transform.SetPositionAndRotation(
             source.transform.position, source.transform.rotation);
         Matrix4x4 cutout = Matrix4x4.identity;
-        // Scales clip-space y by 19/9 and shifts it by 28/9 of w, so only a horizontal band of the
-        // source view fills the texture.
-        cutout.m11 = 19f / 9f;
-        cutout.m13 = 28f / 9f;
+        // Scales clip-space y by 28/9 and shifts it by 19/9 of w, so only the bottom 360/1120 band of
+        // the source view fills the texture.
+        cutout.m11 = 28f / 9f;
+        cutout.m13 = 19f / 9f;
         // The cutout multiplies on the left so it acts on clip coordinates after the source
         // projection.
         extension.projectionMatrix = cutout * source.projectionMatrix;

@@ -215,7 +215,7 @@ public sealed class RashGarage
         int before = Cash;
         if (!UnlimitedMoney) state.cash = Mathf.Clamp(Cash + delta, 0, MaxCash);
         LastReceipt = new Receipt { Label = finished ? "PRIZE" : reason == "BUSTED" ? "FINE" : "REPAIRS",
-            Delta = state.cash - before, Cash = Cash };
+            Delta = Cash - before, Cash = Cash };
         Changed();
         return LastReceipt;
     }

@@ -339,25 +339,25 @@ public sealed class RashRiderAnimation : MonoBehaviour {
                 Show(candidate.frames[0].texture);
                 return;
             }
-        // With no native clip, a five-frame swing is built here: start, wind-up, strike, back and
-        // start; only the timing changes by weapon.
+        // With no native clip, a five-frame swing is built here from the club's frames: start,
+        // wind-up, strike, back and start; only the timing changes by weapon.
         string[] frames;
         float[] durations;
         switch (weapon) {
             case RashWeapon.Crowbar:
-                frames = new[] { "frame_00", "frame_01", "frame_02", "frame_01", "frame_00" };
+                frames = new[] { "weapon_club_00", "weapon_club_01", "weapon_club_02", "weapon_club_01", "weapon_club_00" };
                 durations = new[] { 0.1f, 0.26f, 0.12f, 0.2f, 0.0534f };
                 break;
             case RashWeapon.Chain:
-                frames = new[] { "frame_00", "frame_01", "frame_02", "frame_01", "frame_00" };
+                frames = new[] { "weapon_club_00", "weapon_club_01", "weapon_club_02", "weapon_club_01", "weapon_club_00" };
                 durations = new[] { 0.08f, 0.22f, 0.26f, 0.12f, 0.0534f };
                 break;
             case RashWeapon.CattleProd:
-                frames = new[] { "frame_00", "frame_01", "frame_02", "frame_01", "frame_00" };
+                frames = new[] { "weapon_club_00", "weapon_club_01", "weapon_club_02", "weapon_club_01", "weapon_club_00" };
                 durations = new[] { 0.1f, 0.22f, 0.28f, 0.08f, 0.0534f };
                 break;
             default:
-                frames = new[] { "frame_00", "frame_01", "frame_02", "frame_01", "frame_00" };
+                frames = new[] { "weapon_club_00", "weapon_club_01", "weapon_club_02", "weapon_club_01", "weapon_club_00" };
                 durations = new[] { 0.08f, 0.22f, 0.18f, 0.2f, 0.0534f };
                 break;
         }

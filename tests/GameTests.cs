@@ -216,6 +216,10 @@ public class GameTests
         Assert.Equal("flag_02", flags[0].CurrentFrame);
         Assert.True(game.RiderAnimations[15].IsPolice);
         Assert.True(game.RiderAnimations[1].GetComponent<RashRiderPixels>().HasCustomAppearance);
+        // The cockpit camera shows the bottom 360/1120 band of the race camera's view.
+        var cutout = EngineHost.FindAll<Camera>().Single(c => c.name == "Cockpit cutout camera").projectionMatrix;
+        Assert.Equal(-1f, cutout.m13 - cutout.m11, 4);
+        Assert.Equal(1f, cutout.m13 - cutout.m11 * 400f / 1120f, 4);
         Run(1, KeyCode.S, KeyCode.RightArrow);
         Assert.Equal("lean_static", game.RiderAnimations[0].CurrentFrame);
         game.Race.CrashPlayer(new RashCrashFlight { Offset = new Vector2(0, 4), Height = 2, Dazed = true });

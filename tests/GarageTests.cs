@@ -14,6 +14,8 @@ public class GarageTests
         Assert.Equal(("REPAIRS", -100), (garage.Settle("c", 15, 1, false, "WRECKED").Label, garage.LastReceipt.Delta));
         garage = new RashGarage(false, new RashGarage.SaveData { cash = 50 });
         Assert.Equal(-50, garage.Settle("d", 15, 5, false, "BUSTED").Delta);
+        garage = new RashGarage { UnlimitedMoney = true };
+        Assert.Equal((0, RashGarage.MaxCash), (garage.Settle("e", 1, 2, true, "").Delta, garage.Cash));
     }
 
     [Fact]
