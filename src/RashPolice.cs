@@ -95,11 +95,11 @@ public sealed class RashPlayerRecovery : MonoBehaviour {
             ? (phase != RashRaceState.Recovery.Thrown || coast.Started ? bikeSprite : crashBikes[Mathf.Min(3, Mathf.FloorToInt(a * 4))] ?? bikeSprite)
             : crashBikes[Mathf.Min(3, Mathf.FloorToInt(coast.Fall * 4))] ?? bikeSprite;
         if (airborne) {
-            int residentFrame = a < .18f ? 0 : a < .5f ? 1 : a < .62f ? 2 : a < .76f ? 3 : a < .88f ? 4 : 5;
+            int throwFrame = a < .18f ? 0 : a < .5f ? 1 : a < .62f ? 2 : a < .76f ? 3 : a < .88f ? 4 : 5;
             if (state != null && phase == RashRaceState.Recovery.Thrown) {
                 if (state.State != RashRaceState.Phase.Running && a >= .5f) { riderAnimation.ShowRecovery("fallen_static"); }
                 else { riderAnimation.ShowRecovery("throw_0" + (a < .18f ? 0 : a < .5f ? 1 : 2)); }
-            } else { riderAnimation.ShowRecovery("throw_0" + residentFrame); }
+            } else { riderAnimation.ShowRecovery("throw_0" + throwFrame); }
         }
         else if (phase == RashRaceState.Recovery.Prone) { riderAnimation.ShowRecovery("fallen_static"); }
         else if (phase == RashRaceState.Recovery.GettingUp) { riderAnimation.ShowRecovery(phaseTime < .15f ? "throw_04" : "throw_05"); }

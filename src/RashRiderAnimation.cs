@@ -181,10 +181,10 @@ public sealed class RashRiderAnimation : MonoBehaviour {
             swingSoundPlayed = true;
             SwingSound?.Invoke(playingWeapon, preparing);
         }
-        float total2 = 0.0f;
+        float frameEnd = 0.0f;
         foreach (var frame in current.frames) {
-            total2 += frame.duration;
-            if (elapsed >= total2) continue;
+            frameEnd += frame.duration;
+            if (elapsed >= frameEnd) continue;
             Show(frame.texture);
             return;
         }
