@@ -74,7 +74,7 @@ public sealed class RashCrossTraffic
 
     public static bool Hits(Car car, float oldZ, float oldLane, float z, float lane)
     {
-        float _; return HitTime(car, oldZ, oldLane, z, lane, out _);
+        return HitTime(car, oldZ, oldLane, z, lane, out _);
     }
 
     public static bool HitTime(Car car, float oldZ, float oldLane, float z,

@@ -90,10 +90,9 @@ public sealed class RashFinishScene : MonoBehaviour
         if (choices.Count == 0) return;
         if (variant < 0)
         {
-            int last;
             // The last variant played for this outcome is left out so a random pick does not
             // repeat it twice running.
-            int excluded = previous.TryGetValue(category, out last) ? last : -1;
+            int excluded = previous.TryGetValue(category, out int last) ? last : -1;
             List<Clip> alternatives = choices.FindAll(item => item.variant != excluded);
             // When the only clip is the one just played, it is allowed again rather than leaving
             // nothing to pick.

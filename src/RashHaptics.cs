@@ -1,4 +1,7 @@
+using System;
+using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.DualShock;
 
 /// Gamepad rumble and DualSense light-bar output. The strongest pending pulse
 /// wins; output is only resent when it changes or the light needs refreshing.
@@ -10,11 +13,11 @@ public sealed class RashHaptics
     public void Pulse(float lowMotor, float highMotor, float duration)
     {
         // Keeps the stronger of the pending and the new pulse on each motor.
-        low = UnityEngine.Mathf.Max(low, UnityEngine.Mathf.Clamp01(lowMotor));
-        high = UnityEngine.Mathf.Max(high, UnityEngine.Mathf.Clamp01(highMotor));
+        low = Mathf.Max(low, Mathf.Clamp01(lowMotor));
+        high = Mathf.Max(high, Mathf.Clamp01(highMotor));
         // Durations are held to 0.02 to 0.35 s, and the longer of pending and new is kept.
-        remaining = UnityEngine.Mathf.Max(remaining,
-            UnityEngine.Mathf.Clamp(duration, 0.02f, 0.35f));
+        remaining = Mathf.Max(remaining,
+            Mathf.Clamp(duration, 0.02f, 0.35f));
     }
 
     public void Impact(float lowMotor, float highMotor, float duration)
@@ -26,12 +29,12 @@ public sealed class RashHaptics
     private Gamepad device;
     private bool sent;
     private float sentLow, sentHigh;
-    private UnityEngine.Color? sentColor;
+    private Color? sentColor;
     private float refresh;
-    private readonly System.Func<Gamepad, float, float, UnityEngine.Color?, bool> output;
-    public UnityEngine.Color? LightColor { get; private set; }
+    private readonly Func<Gamepad, float, float, Color?, bool> output;
+    public Color? LightColor { get; private set; }
 
-    public RashHaptics(System.Func<Gamepad, float, float, UnityEngine.Color?, bool> writer = null)
+    public RashHaptics(Func<Gamepad, float, float, Color?, bool> writer = null)
     {
         output = writer ?? HardwareOutput;
     }
@@ -42,7 +45,7 @@ public sealed class RashHaptics
     public float Low { get; private set; }
     public float High { get; private set; }
 
-    public void Step(Gamepad pad, float dt, bool allowed, UnityEngine.Color? lightColor = null)
+    public void Step(Gamepad pad, float dt, bool allowed, Color? lightColor = null)
     {
         if (device != pad)
         {
@@ -52,14 +55,14 @@ public sealed class RashHaptics
         // A missing or removed pad drops all pending rumble.
         if (pad == null || !pad.added) { Release(); return; }
         if (!allowed) low = high = remaining = 0f;
-        remaining = UnityEngine.Mathf.Max(0f, remaining - UnityEngine.Mathf.Max(0f, dt));
+        remaining = Mathf.Max(0f, remaining - Mathf.Max(0f, dt));
         Low = remaining > 0f ? low : 0f;
         High = remaining > 0f ? high : 0f;
         // The colour goes through Color32 so it matches what was last sent and does not force a
         // resend.
-        LightColor = pad is UnityEngine.InputSystem.DualShock.DualSenseGamepadHID && lightColor.HasValue
-            ? (UnityEngine.Color?)(UnityEngine.Color)(UnityEngine.Color32)lightColor.Value : null;
-        refresh += UnityEngine.Mathf.Max(0f, dt);
+        LightColor = pad is DualSenseGamepadHID && lightColor.HasValue
+            ? (Color)(Color32)lightColor.Value : null;
+        refresh += Mathf.Max(0f, dt);
         Send(Low, High, LightColor);
         // Pulse strengths are reset only once the pulse has run out, so a new pulse does not stack
         // on an old one.
@@ -83,8 +86,8 @@ public sealed class RashHaptics
         // Before a pad is dropped it is stopped and a light it showed is set to black; errors from
         // a pad going away are ignored.
         if (device != null && device.added)
-            try { output(device, 0f, 0f, LightColor.HasValue ? (UnityEngine.Color?)UnityEngine.Color.black : null); }
-            catch (System.InvalidOperationException) { }
+            try { output(device, 0f, 0f, LightColor.HasValue ? Color.black : null); }
+            catch (InvalidOperationException) { }
         device = null;
         LightColor = null;
         sent = false;
@@ -93,18 +96,18 @@ public sealed class RashHaptics
     }
 
     private void Send(float lowMotor, float highMotor,
-                      UnityEngine.Color? color)
+                      Color? color)
     {
         if (device == null || !device.added) return;
         // Output is resent only when it changes or, with a light colour, at least every 0.75 s to
         // keep the light alive.
         if (sent && (!color.HasValue || refresh < 0.75f)
-            && UnityEngine.Mathf.Approximately(sentLow, lowMotor)
-            && UnityEngine.Mathf.Approximately(sentHigh, highMotor)
-            && System.Nullable.Equals(sentColor, color)) return;
+            && Mathf.Approximately(sentLow, lowMotor)
+            && Mathf.Approximately(sentHigh, highMotor)
+            && Nullable.Equals(sentColor, color)) return;
         bool written = false;
         try { written = output(device, lowMotor, highMotor, color); }
-        catch (System.InvalidOperationException) { }
+        catch (InvalidOperationException) { }
         if (written)
         {
             sent = true;
@@ -117,9 +120,9 @@ public sealed class RashHaptics
     }
 
     private bool HardwareOutput(Gamepad pad, float lowMotor, float highMotor,
-                                UnityEngine.Color? color)
+                                Color? color)
     {
-        if (pad is UnityEngine.InputSystem.DualShock.DualSenseGamepadHID sense && color.HasValue)
+        if (pad is DualSenseGamepadHID sense && color.HasValue)
             return dualSenseOutput.Send(sense, lowMotor, highMotor, color.Value);
         // Pads other than DualSense, or with no colour, get rumble only; the write counts as done.
         pad.SetMotorSpeeds(lowMotor, highMotor);
